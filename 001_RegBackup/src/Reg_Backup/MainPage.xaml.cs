@@ -7,6 +7,7 @@ using System.Windows.Media.Animation;
 using WP7RootToolsSDK;
 using System.Text;
 using Microsoft.Phone.Tasks;
+using System.Threading;
 
 namespace PhoneApp1
 {
@@ -16,7 +17,7 @@ namespace PhoneApp1
         public MainPage()
         {
             InitializeComponent();
-
+            listPicker1.ItemsSource = new string[] { "HKEY_CLASSES_ROOT", "HKEY_CURRENT_USER", "HKEY_LOCAL_MACHINE", "HKEY_USERS" };
         }
         public bool isBusy
         {
@@ -30,7 +31,12 @@ namespace PhoneApp1
             }
         }
 
-        
+        private void button3_Click(object sender, RoutedEventArgs e)
+        {
+            isBusy = true;
+            ThreadPool.QueueUserWorkItem(BackupWorker, new string[] { listPicker1.SelectedItem + @"\" + textBox1.Text, textBox2.Text });
+        }
+
         private void BackupWorker(Object state)
         {
             string[] args = state as string[];

@@ -105,29 +105,8 @@ namespace RegistryHelper
                     else if(sValueData.StartsWith("hex(7):"))
                     {
                         byte[] data = Utils.HexToByteArray(sValueData.Substring(7).Replace(",", ""));
-                        List<List<byte>> ByteAlist = new List<List<byte>>();
-                        int inx = 0;
-                        ByteAlist.Add(new List<byte>());
-                        for (int j = 0; j < data.Length - 2; j++)
-                        {
-                            if (data[j] == 0 && data[j + 1] == 0 && data[j + 2] == 0)
-                            {
-                                ByteAlist.Add(new List<byte>());
-                                ByteAlist[inx].Add(0);
-                                j += 2;
-                                inx++;
-                            }
-                            else
-                            {
-                                ByteAlist[inx].Add(data[j]);
-                            }
-                        }
-                        List<string> strings = new List<string>();
-                        foreach (var list in ByteAlist)
-                        {
-                            strings.Add(Encoding.Unicode.GetString(list.ToArray(), 0, list.Count));
-                        }
-                        Registry.SetMultiStringValue(key.Root, key.Path, ValueName, strings.ToArray());
+                        string[] strings = Encoding.Unicode.GetString(data, 0, data.Length).TrimEnd('\0').Split('\0');
+                        Registry.SetMultiStringValue(key.Root, key.Path, ValueName, strings);
                     }
                 }
                 else if (current[0] == '@')

@@ -69,12 +69,12 @@ namespace RegistryHelper
                     StringBuilder sb = new StringBuilder("hex(7):");
                     foreach (string item in Values)
                     {
-                        sb.Append(ByteArrayToHex(Encoding.Unicode.GetBytes(item)) + ",00,00,00,");
+                        sb.Append(ByteArrayToHex(Encoding.Unicode.GetBytes(item)) + ",00,00,");
                     }
-                    sb.Append(",00,00");
+                    sb.Append("00,00");
                     return sb.ToString();
                 case WP7RootToolsSDK.RegistryValueType.ExpandString:
-                    return "hex(7):" + ByteArrayToHex(Encoding.Unicode.GetBytes((string)Value.Value));
+                    return "hex(2):" + ByteArrayToHex(Encoding.Unicode.GetBytes((string)Value.Value));
                 case WP7RootToolsSDK.RegistryValueType.String:
                     return "\"" + (string)Value.Value + "\"";
 
