@@ -24,6 +24,8 @@ namespace RegistryHelper.Tests
             Registry.SetBinaryValue(RegistryHyve.LocalMachine, @"Software\Backup", "Data", new byte[] { 1, 2, 255 });
             Registry.SetMultiStringValue(RegistryHyve.LocalMachine, @"Software\Backup", "Multi", new string[] { "ab", "cd" });
             Registry.SetStringValue(RegistryHyve.LocalMachine, @"Software\Backup\Sub", "Path", "x");
+            Registry.SetStringValue(RegistryHyve.LocalMachine, @"Software\Backup", @"Dir\x", "C:\\x\"y");
+            Registry.Open(RegistryHyve.LocalMachine, @"Software\Backup", false).Values.Add(new RegistryValue { ValueName = "Big", Value = 0x0102030405060708UL, Type = RegistryValueType.QWord });
 
             string text = RegFileHelper.CreateFromRegistry(@"HKEY_LOCAL_MACHINE\Software\Backup").Replace("\r\n", "\n");
 
@@ -34,6 +36,8 @@ namespace RegistryHelper.Tests
                 + "\"Count\"=dword:0000002a\n"
                 + "\"Data\"=hex:01,02,FF\n"
                 + "\"Multi\"=hex(7):61,00,62,00,00,00,63,00,64,00,00,00,00,00\n"
+                + "\"Dir\\\\x\"=\"C:\\\\x\\\"y\"\n"
+                + "\"Big\"=hex(b):08,07,06,05,04,03,02,01\n"
                 + "\n[HKEY_LOCAL_MACHINE\\Software\\Backup\\Sub]\n"
                 + "\"Path\"=\"x\"\n", text);
         }
@@ -51,7 +55,8 @@ namespace RegistryHelper.Tests
             RegFileHelper.RegisterFile("Windows Registry Editor Version 5.00\r\n\r\n"
                 + "[HKEY_LOCAL_MACHINE\\Software\\Restore]\r\n"
                 + "\"Name\"=\"Reg Backup\"\r\n"
-                + "@=\"root\"\r\n"
+                + "@=\"C:\\\\root\"\r\n"
+                + "\"Dir\\\\x\"=\"C:\\\\x\\\"y\"\r\n"
                 + "\"Count\"=dword:0000002a\r\n"
                 + "\"Data\"=hex:01,02,\\\r\n  ff\r\n"
                 + "\"Multi\"=hex(7):61,00,62,00,00,00,2d,4e,00,00,00,00\r\n"
@@ -60,7 +65,8 @@ namespace RegistryHelper.Tests
 
             Dictionary<string, RegistryValue> values = ValuesOf(@"Software\Restore");
             Assert.Equal("Reg Backup", values["Name"].Value);
-            Assert.Equal("root", values["Default"].Value);
+            Assert.Equal(@"C:\root", values["Default"].Value);
+            Assert.Equal("C:\\x\"y", values[@"Dir\x"].Value);
             Assert.Equal(RegistryValueType.DWord, values["Count"].Type);
             Assert.Equal(42u, values["Count"].Value);
             Assert.Equal(RegistryValueType.Binary, values["Data"].Type);

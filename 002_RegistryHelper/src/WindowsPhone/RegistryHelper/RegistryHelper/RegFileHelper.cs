@@ -39,7 +39,7 @@ namespace RegistryHelper
                             WP7RootToolsSDK.RegistryValue value = (WP7RootToolsSDK.RegistryValue)item;
                             if (value.Value != null)
                             {
-                                sb.AppendLine(string.Format("{0}={1}", value.ValueName == "Default" ? "@" : '"' + value.ValueName + '"', Utils.ValueToString(value)));
+                                sb.AppendLine(string.Format("{0}={1}", value.ValueName == "Default" ? "@" : '"' + value.ValueName.Replace("\\", "\\\\").Replace("\"", "\\\"") + '"', Utils.ValueToString(value)));
                             }
                             
                         }
@@ -91,7 +91,7 @@ namespace RegistryHelper
                     if (sValueData.StartsWith('"'+""))
                     {
                         
-                        string val = sValueData.Substring(1, sValueData.Length - 2);
+                        string val = Regex.Unescape(sValueData.Substring(1, sValueData.Length - 2));
                         Registry.SetStringValue(key.Root, key.Path, ValueName, val);
                 }
                     else if (sValueData.StartsWith("hex:"))
@@ -111,7 +111,7 @@ namespace RegistryHelper
                 }
                 else if (current[0] == '@')
                 {
-                    Registry.SetStringValue(key.Root, key.Path, "Default", current.Substring(3, current.Length - 4));
+                    Registry.SetStringValue(key.Root, key.Path, "Default", Regex.Unescape(current.Substring(3, current.Length - 4)));
                 }
             }
         }

@@ -63,7 +63,7 @@ namespace RegistryHelper
                     return "dword:" + s;
                     
                 case WP7RootToolsSDK.RegistryValueType.QWord:
-                    return "hex(b):" + UIntToHex((ulong)Value.Value);
+                    return "hex(b):" + ByteArrayToHex(BitConverter.GetBytes((ulong)Value.Value));
                 case WP7RootToolsSDK.RegistryValueType.MultiString:
                     string[] Values = (string[])Value.Value;
                     StringBuilder sb = new StringBuilder("hex(7):");
@@ -76,7 +76,7 @@ namespace RegistryHelper
                 case WP7RootToolsSDK.RegistryValueType.ExpandString:
                     return "hex(2):" + ByteArrayToHex(Encoding.Unicode.GetBytes((string)Value.Value));
                 case WP7RootToolsSDK.RegistryValueType.String:
-                    return "\"" + (string)Value.Value + "\"";
+                    return "\"" + ((string)Value.Value).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 
                 default:
                     return @""""""""; 
