@@ -39,7 +39,7 @@ namespace RegistryHelper
                             WP7RootToolsSDK.RegistryValue value = (WP7RootToolsSDK.RegistryValue)item;
                             if (value.Value != null)
                             {
-                                sb.AppendLine(string.Format("{0}={1}", value.ValueName == "Default" ? "@" : '"' + value.ValueName.Replace("\\", "\\\\").Replace("\"", "\\\"") + '"', Utils.ValueToString(value)));
+                                sb.AppendLine(string.Format("{0}={1}", value.ValueName == "Default" ? "@" : '"' + Utils.EscapeString(value.ValueName) + '"', Utils.ValueToString(value)));
                             }
                             
                         }

@@ -76,11 +76,16 @@ namespace RegistryHelper
                 case WP7RootToolsSDK.RegistryValueType.ExpandString:
                     return "hex(2):" + ByteArrayToHex(Encoding.Unicode.GetBytes((string)Value.Value));
                 case WP7RootToolsSDK.RegistryValueType.String:
-                    return "\"" + ((string)Value.Value).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+                    return "\"" + EscapeString((string)Value.Value) + "\"";
 
                 default:
                     return @""""""""; 
             }
+        }
+
+        public static string EscapeString(string Text)
+        {
+            return Text.Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
 
         public static string UIntToHex(uint UInt)
