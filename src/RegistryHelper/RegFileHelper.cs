@@ -88,7 +88,7 @@ namespace RegistryHelper
                         ValueData.Remove(ValueData.Length-1, 1).Append(file[i].Substring(2));
                     }
                     string sValueData = ValueData.ToString();
-                    if (sValueData.StartsWith('"'+""))
+                    if (sValueData.StartsWith("\""))
                     {
                         
                         string val = Regex.Unescape(sValueData.Substring(1, sValueData.Length - 2));

@@ -105,8 +105,7 @@ namespace RegistryHelper
         }
         public static byte[] HexToByteArray(string hex)
         {
-            int hexLength = hex.Length;
-            byte[] bytes = new byte[hexLength / 2];
+            byte[] bytes = new byte[hex.Length / 2];
             using(StringReader sr = new StringReader(hex))
             {
                 for (int i = 0; i < bytes.Length; i++)
